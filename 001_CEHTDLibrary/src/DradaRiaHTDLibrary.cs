@@ -229,7 +229,7 @@ namespace CEHTDLibrary
             newmessage += "                                  ";
             CALLER = newmessage.Substring(newmessage.IndexOf("&CALLER=") + 8).Trim();
             if (CALLER.Contains("&"))
-               CALLER = CALLER.Substring(1, CALLER.IndexOf("&") - 1).Trim();
+               CALLER = CALLER.Substring(0, CALLER.IndexOf("&")).Trim();
             // 응답 메시지 값을 구성한다.
             returnVal = string.Format("ACK-{0}<br/>", (DateTime.Now));
             string tmpAddress = request.RemoteEndPoint.Address.ToString();
@@ -295,7 +295,7 @@ namespace CEHTDLibrary
             {
                tmpInstaller = newmessage.Substring(newmessage.IndexOf("&DEVICE=") + 8).Trim();
                if (tmpInstaller.Contains("&"))
-                  tmpInstaller = tmpInstaller.Substring(1, tmpInstaller.IndexOf("&") - 1).Trim();
+                  tmpInstaller = tmpInstaller.Substring(0, tmpInstaller.IndexOf("&")).Trim();
             }
 
             ClientList[newOneIndex].ipAddress = request.RemoteEndPoint.Address.ToString(); // 리스트 테이블의 IP 주소 저장

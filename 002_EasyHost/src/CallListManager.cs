@@ -84,8 +84,8 @@ namespace EasyHost
                 string[] fields = line.Split(Convert.ToChar(9));
                 if (fields.GetUpperBound(0) == 9)
                 {
-                    // ADD inserts at the front, so loading reverses the file order; the next save
-                    // writes the list reversed again, so file order flips on every load and save.
+                    // ADD inserts at the front; Save_List writes oldest first, so the newest call
+                    // read last comes back at index 0.
                     ret = ADD(fields[0],
                               fields[1].ToCharArray()[0],
                               fields[2],
@@ -105,7 +105,7 @@ namespace EasyHost
             return count;
         }
         /// <summary>
-        /// Rewrites the whole file with one tab-separated line per call, in list order, each line
+        /// Rewrites the whole file with one tab-separated line per call, oldest first, each line
         /// ending in a tab. It always returns 0.
         /// </summary>
         public int Save_List()
@@ -117,7 +117,7 @@ namespace EasyHost
 
             FileInfo CallListFile = new FileInfo(ListFileName);
             StreamWriter CallListFileSW = CallListFile.CreateText();
-            LinkedListNode<CallListType> Node = lCallList.First;
+            LinkedListNode<CallListType> Node = lCallList.Last;
             CallListType SaveBuf;
             String NewData = "";
 
@@ -143,7 +143,7 @@ namespace EasyHost
                           SaveBuf.cDtmfSeqeunces +
                           Convert.ToChar(9);
                 CallListFileSW.WriteLine(NewData);
-                Node = Node.Next;
+                Node = Node.Previous;
             }
             CallListFileSW.Close();
             
@@ -213,8 +213,8 @@ namespace EasyHost
         }
 
         /// <summary>
-        /// Fills a user template. Token matching ignores case, but only the first occurrence of
-        /// each token is replaced; a second "&lt;Hour&gt;" stays as written.
+        /// Fills a user template. Token matching ignores case, and every occurrence of each token
+        /// is replaced.
         /// </summary>
         public string FETCH_DATA_POST_FORMAT(int Index, string tformat)
         {
@@ -250,7 +250,7 @@ namespace EasyHost
                     TokenIndex = (TempBack.ToUpper(new System.Globalization.CultureInfo("en-US", false)).IndexOf
                                  (sTokenMarkers[i].ToUpper(new System.Globalization.CultureInfo("en-US", false))));
 
-                    if (TokenIndex >= 0)
+                    while (TokenIndex >= 0)
                     {
                         TempBack = TempBack.Remove(TokenIndex, sTokenMarkers[i].Length);
 
@@ -266,6 +266,8 @@ namespace EasyHost
                             case 7: Replace = FetchBuf.cMinute; break;
                         }
                         TempBack = TempBack.Insert(TokenIndex, Replace.ToString());
+                        TokenIndex = TempBack.ToUpper(new System.Globalization.CultureInfo("en-US", false)).IndexOf
+                                     (sTokenMarkers[i].ToUpper(new System.Globalization.CultureInfo("en-US", false)), TokenIndex + Replace.Length);
                     }
 
                 }
@@ -300,13 +302,13 @@ namespace EasyHost
             return DataBack;
         }
         /// <summary>
-        /// Only memory is cleared here; the file stays unchanged until the next save, and a later
-        /// load restores it.
+        /// Empties the list and its file.
         /// </summary>
         public void CLEARLIST()
         {
             lCallList.Clear(); 
             CallsInList = 0;
+            if (lAutoSave) Save_List();
         }
 
 

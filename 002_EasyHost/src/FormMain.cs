@@ -23,7 +23,8 @@ namespace EasyHost
         private static AppSocketLibrary.ApplicationSocket AppSocket3 = new AppSocketLibrary.ApplicationSocket();
         
         private CallListManager CL_Manager = new CallListManager();
-        private RegManager REG_Manager = new RegManager();
+        private RegClass REG_Manager = new RegClass();
+        private CEHTDLibrary.DradaRiaHTDLibrary CEHTD_Library = null;
 
         private string WebPostSuffix = "";
         private int WebPostCounter = -1;
@@ -114,7 +115,8 @@ namespace EasyHost
 
             // ----- Easy Host Configuration -----
             REG_Manager.Load_Registry();
-            REG_Manager.Set_Application_Auto_Start();
+            REG_Manager.Parse_Parameters();
+            REG_Manager.SetApplicationAutoStart();
             // ----- Exclude Rules -----
 
             tExcludeRules = REG_Manager.ExcludeRules;
@@ -127,20 +129,22 @@ namespace EasyHost
 
             // -----   Connect to the CID Easy and/or VoIP/SoftPhone
 
-            if (DataContainer.prgDebugMode == false)
+            if (Settings.isDebugMode == false)
             {
          // ----- Connect to the CID Easy Device(s)
 
-                int devVID = Convert.ToInt32(REG_Manager.dVID, 16);
-                int devPID = Convert.ToInt32(REG_Manager.dPID, 16);
+                int devVID = Convert.ToInt32(REG_Manager.hidVID, 16);
+                int devPID = Convert.ToInt32(REG_Manager.hidPID, 16);
 
                 CEHID_Library.ConstructModels(this.Handle, devVID, devPID);
                 CEHID_Library.OnNewCall += new CEHIDLibrary.NewCallHandler(NewCallOccured);
                 CEHID_Library.DeviceArrival += new CEHIDLibrary.DeviceArrivalHandler(Devices_Changed);
                 CEHID_Library.DeviceRemove += new CEHIDLibrary.DeviceRemoveHandler(Devices_Changed);
 
-            // ----- Connect to the VoIP/SoftPhone client
+            // ----- Connect to the VoIP/SoftPhone client (licensed feature)
 
+              if (REG_Manager.sipEnabled)
+              {
                 string tempUid = REG_Manager.Prefix1;
                 string tempPwd = REG_Manager.Prefix2;
 
@@ -156,6 +160,21 @@ namespace EasyHost
                 
                 CESIP_Library.OnNewCall += new CESIPLibrary.SipNewCallHandler(NewCallOccured);
                 CESIP_Library.OnClientArrival += new CESIPLibrary.SipClientArrivalHandler(SipClientArrival);
+              }
+
+            // ----- Listen to the Android client(s)
+
+                if (REG_Manager.htdEnabled)
+                {
+                    CEHTD_Library = new CEHTDLibrary.DradaRiaHTDLibrary();
+                    CEHTD_Library.InitLibrary();
+                    CEHTD_Library.OnNewCall += (sSerial, sCaller, sCallee, sCallId, sPort, sYear, sMonth, sDay, sHour, sMinute) =>
+                        NewCallOccured(sSerial, sPort, sYear, sMonth, sDay, sHour, sMinute, sCaller, "");
+                    CEHTD_Library.OnClientArrival += new CEHTDLibrary.HtdClientArrivalHandler(SipClientArrival);
+                    CEHTD_Library.OnClientRemove += new CEHTDLibrary.HtdClientRemoveHandler(SipClientArrival);
+                    CEHTD_Library.SetHTDListener(Settings.HtdClientSocket);
+                    CEHTD_Library.Run();
+                }
 
             }
             else
@@ -216,36 +235,36 @@ namespace EasyHost
 	// Initialize Application Sockets (intializing Server)
 	// -------------------------------------------------------
       
-            if (REG_Manager.AppSocketNumbers[0] > 0)
+            if (Settings.ApplicationSockets[0] > 0)
             {
                 AppSocket0.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_0);
                 AppSocket0.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
                 AppSocket0.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
-                AppSocket0.start(REG_Manager.AppSocketNumbers[0], 0);
+                AppSocket0.start(Settings.ApplicationSockets[0], 0);
             }
 
-            if (REG_Manager.AppSocketNumbers[1] > 0)
+            if (Settings.ApplicationSockets[1] > 0)
             {
                 AppSocket1.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_1);
                 AppSocket1.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
                 AppSocket1.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
-                AppSocket1.start(REG_Manager.AppSocketNumbers[1], 1);
+                AppSocket1.start(Settings.ApplicationSockets[1], 1);
             }
 
-            if (REG_Manager.AppSocketNumbers[2] > 0)
+            if (Settings.ApplicationSockets[2] > 0)
             {
                 AppSocket2.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_2);
                 AppSocket2.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
                 AppSocket2.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
-                AppSocket2.start(REG_Manager.AppSocketNumbers[2], 2);
+                AppSocket2.start(Settings.ApplicationSockets[2], 2);
             }
 
-            if (REG_Manager.AppSocketNumbers[3] > 0)
+            if (Settings.ApplicationSockets[3] > 0)
             {
                 AppSocket3.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_3);
                 AppSocket3.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
                 AppSocket3.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
-                AppSocket3.start(REG_Manager.AppSocketNumbers[3], 3);
+                AppSocket3.start(Settings.ApplicationSockets[3], 3);
             }
 
 	// -------------------------------------------------------
@@ -739,6 +758,9 @@ namespace EasyHost
 
             Display_Statuses();
 
+            // ----- Android client watchdogs (once a second)
+            if (CEHTD_Library != null) CEHTD_Library.CheckClientConnections();
+
             // ----- Web Posting of Data
             if (WebPostCounter == 0)
             {
@@ -989,6 +1011,7 @@ namespace EasyHost
         {
 
 // "SERIAL","PORT","MM/DD/YYYY","HH:MM","NUMBER"
+            Directory.CreateDirectory(REG_Manager.LogFilePath);
             string fpath=Path.Combine(REG_Manager.LogFilePath,"CALL-LOG-" + string.Format("{0:d-M-yyyy}", DateTime.Now) + ".TXT");
             StreamWriter xFile = File.AppendText(fpath);
                 xFile.Write((char)'"');

@@ -44,6 +44,8 @@ namespace EasyHost
         public string SIPClientIP;
         public string SIPDomainIP;
         public string SIPPort;
+        public string Prefix1;
+        public string Prefix2;
         public string ExcludeRules;
 
         public Boolean htdEnabled = false;
@@ -79,7 +81,7 @@ namespace EasyHost
             hidVID = getRegisteryValue( reg, "DevVID", "0x1234" );
             hidPID = getRegisteryValue( reg, "DevPID", "0x0001" );
 
-            PopUpMode = getRegisteryValue( reg, "Pop-Up On Event", "TRUE" );
+            PopUpMode = getRegisteryValue( reg, "Pop-Up On Event", "POP-UP" );
             AppSocketString = getRegisteryValue( reg, "Application Socket", "1468" );
             ServerMode = getRegisteryValue( reg, "Run As Server", "TRUE" );
             LoggerMode = getRegisteryValue( reg, "Run As Logger", "FALSE" );
@@ -104,13 +106,16 @@ namespace EasyHost
                 if( k <= appSockets.GetUpperBound(0) ) ApplicationSockets[k] = appSockets[k].Trim();
             }
 
+            LoadSipParameters(reg);
+            CheckLicenses();
+
             isAdminRequired = (isFirstRun||sipEnabled||htdEnabled);
         }
 
         public void SetApplicationAutoStart()
         {
             string basePath = Path.GetDirectoryName( Application.ExecutablePath );
-            RegistryKey reg = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            RegistryKey reg = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
             reg.SetValue("Auto Start Easy Host 2", basePath + @"\EasyHost.Exe");
         }
 
@@ -119,6 +124,23 @@ namespace EasyHost
             SIPClientIP = getRegisteryValue(Reg, "SIP Client Ip", "(localip)");
             SIPDomainIP = getRegisteryValue(Reg, "SIP Domain Name or Ip", "");
             SIPPort = getRegisteryValue(Reg, "SIP Port", "");
+            Prefix1 = getRegisteryValue(Reg, "SIP User Id", "");
+            Prefix2 = getRegisteryValue(Reg, "SIP Password", "");
+        }
+
+        public void Register_VOIP_Client(string uid, string pwd)
+        {
+            Prefix1 = uid;
+            Prefix2 = pwd;
+            SetRegistry("SIP User Id", uid);
+            SetRegistry("SIP Password", pwd);
+        }
+
+        public void Save_Registry()
+        {
+            SetRegistry("Pop-Up On Event", PopUpMode);
+            SetRegistry("Run As Server", ServerMode);
+            SetRegistry("Run As Logger", LoggerMode);
         }
 
         private string getRegisteryValue(RegistryKey Reg, string rKey, string rDefault)
