@@ -162,7 +162,8 @@ namespace CESIPLibrary
                 // the caller's number is the user part of the From URI
                 string caller = Header(msg, "From");
                 caller = caller.Substring(caller.IndexOf("sip:") + 4);
-                caller = caller.Substring(0, caller.IndexOfAny(new char[] { '@', '>', ';' }) < 0 ? caller.Length : caller.IndexOfAny(new char[] { '@', '>', ';' }));
+                int end = caller.IndexOfAny(new char[] { '@', '>', ';' });
+                if (end >= 0) caller = caller.Substring(0, end);
 
                 DateTime now = DateTime.Now;
                 if (OnNewCall != null)
