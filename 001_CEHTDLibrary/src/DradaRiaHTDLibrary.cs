@@ -227,7 +227,8 @@ namespace CEHTDLibrary
             {
             // 클라이언트 연결을 확인하고 CallerNumber를 빼내서 변수에 대입
             newmessage += "                                  ";
-            CALLER = newmessage.Substring(newmessage.IndexOf("&CALLER=") + 8).Trim();
+            if (newmessage.IndexOf("&CALLER=") > 0)
+               CALLER = newmessage.Substring(newmessage.IndexOf("&CALLER=") + 8).Trim();
             if (CALLER.Contains("&"))
                CALLER = CALLER.Substring(0, CALLER.IndexOf("&")).Trim();
             // 응답 메시지 값을 구성한다.
@@ -249,13 +250,14 @@ namespace CEHTDLibrary
 
             String CallIdentification = System.Guid.NewGuid().ToString();
             CALLEE = "HTD";
-            newCallHandler(CALLEE, CALLER, tmpAddress, CallIdentification, 'H', regYear, regMonth, regDay, regHour, regMinute);
+            if (newCallHandler != null) newCallHandler(CALLEE, CALLER, tmpAddress, CallIdentification, 'H', regYear, regMonth, regDay, regHour, regMinute);
             }
          }
          return returnVal;
       }
 
       #region 접속 단말 리스트에 신규 접속 단말기 리프레쉬
+      [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
       bool
       RefreshClientList(HttpListenerRequest request)
 
@@ -335,12 +337,12 @@ namespace CEHTDLibrary
                   if (ClientList[i].wdCounter == 0)                                  // Watch Dog 카운터가 0이 되었다면
                   {
                      ClientList[i].Connected = false;                                // 리스트 테이블의 상태 접속끊김으로 리프레쉬
-                     clientRemoveHandler();                                          // 클라이언트가 접속 해제되었음을 콜
+                     if (clientRemoveHandler != null) clientRemoveHandler();         // 클라이언트가 접속 해제되었음을 콜
                   }
                   if (ClientList[i].newAdded)                                        // 리스트 테이블에 신규 추가(최초) 되었다면
                   {
                      ClientList[i].newAdded = false;                                 // 신규추가 플랙 해제
-                     clientArrivalHandler();                                         // 새로운 클라이언트가 연결되었음을 콜
+                     if (clientArrivalHandler != null) clientArrivalHandler();       // 새로운 클라이언트가 연결되었음을 콜
                   }
                }
             }

@@ -491,6 +491,7 @@ namespace EasyHost
         {
            gr.DrawImage(StatusIcons.Images[2], 311, 8);
         }
+        gr.Dispose();
     }
 
     // -------------------------------------------------------
@@ -767,7 +768,7 @@ namespace EasyHost
             	if (CL_Manager.CallsInList > 0)
             	{
                     WebPostCounter = -1;
-                    Post_Data_toWeb();
+                    try { Post_Data_toWeb(); } catch (WebException) { }
                     WebPostCounter = 0;
             	}
             }
@@ -794,6 +795,7 @@ namespace EasyHost
 
             g.DrawLine(LinePen, new Point(2, 0), new Point(2, this.Height));
             g.DrawLine(LinePen, new Point(387, 0), new Point(387, this.Height));
+            LinePen.Dispose(); LineColor.Dispose(); g.Dispose();
         }
 
     // ------------------------------------------

@@ -110,6 +110,7 @@ namespace EasyHost
             CheckLicenses();
 
             isAdminRequired = (isFirstRun||sipEnabled||htdEnabled);
+            reg.Close();
         }
 
         public void SetApplicationAutoStart()
@@ -117,6 +118,7 @@ namespace EasyHost
             string basePath = Path.GetDirectoryName( Application.ExecutablePath );
             RegistryKey reg = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
             reg.SetValue("Auto Start Easy Host 2", basePath + @"\EasyHost.Exe");
+            reg.Close();
         }
 
         private void LoadSipParameters( RegistryKey Reg)
@@ -165,6 +167,7 @@ namespace EasyHost
             RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\Obretra Software\\CID Easy\\" + regGroup, true);
             if (reg == null) reg = Registry.CurrentUser.CreateSubKey("Software\\Obretra Software\\CID Easy\\" + regGroup);
             reg.SetValue(theKey, theValue);
+            reg.Close();
         }
 
         public void Parse_Parameters()
@@ -185,7 +188,7 @@ namespace EasyHost
             Settings.SerialSuffix = SerialSuffix;
             Settings.enableCheckDigitControl = (enableCheckDigitControl.ToUpper() == "TRUE");
             Settings.ExcludeRules = ExcludeRules;
-            Settings.FollowLineEvents = ( FollowLineEvents.ToUpper() == "FALSE" );
+            Settings.FollowLineEvents = ( FollowLineEvents.ToUpper() == "TRUE" );
 
             int.TryParse(ApplicationSockets[0], out Settings.ApplicationSockets[0]);
             int.TryParse(ApplicationSockets[1], out Settings.ApplicationSockets[1]);

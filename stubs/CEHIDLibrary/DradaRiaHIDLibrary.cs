@@ -4,6 +4,8 @@
 //   PLUG serial                  a device appears (DeviceArrival)
 //   UNPLUG serial                it goes (DeviceRemove)
 //   RING serial port number      a call on that device's port (OnNewCall)
+// As a device's window messages would, each event reaches the window's own thread, once its
+// message loop runs.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -27,6 +29,7 @@ namespace CEHIDLibrary
         public event DeviceRemoveHandler DeviceRemove;
 
         public List<DeviceInfo> devInfoList = new List<DeviceInfo>();
+        private Control window;
 
         public int DradaRiaDeviceCount
         {
@@ -35,6 +38,7 @@ namespace CEHIDLibrary
 
         public void ConstructModels(IntPtr handle, int vid, int pid)
         {
+            window = Control.FromHandle(handle);
             Thread reader = new Thread(Read_Events);
             reader.IsBackground = true;
             reader.Start();
@@ -52,22 +56,27 @@ namespace CEHIDLibrary
             while ((line = Console.In.ReadLine()) != null)
             {
                 string[] words = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 2 && words[0] == "PLUG")
-                {
-                    devInfoList.Add(new DeviceInfo { DeviceSerialNumber = words[1] });
-                    if (DeviceArrival != null) DeviceArrival();
-                }
-                else if (words.Length == 2 && words[0] == "UNPLUG")
-                {
-                    devInfoList.RemoveAll(d => d.DeviceSerialNumber == words[1]);
-                    if (DeviceRemove != null) DeviceRemove();
-                }
-                else if (words.Length == 4 && words[0] == "RING" && OnNewCall != null)
-                {
-                    DateTime now = DateTime.Now;
-                    OnNewCall(words[1], words[2][0], now.ToString("yyyy"), now.ToString("MM"), now.ToString("dd"),
-                              now.ToString("HH"), now.ToString("mm"), words[3], "");
-                }
+                window.BeginInvoke(new Action(() => Raise_Event(words)));
+            }
+        }
+
+        private void Raise_Event(string[] words)
+        {
+            if (words.Length == 2 && words[0] == "PLUG")
+            {
+                devInfoList.Add(new DeviceInfo { DeviceSerialNumber = words[1] });
+                if (DeviceArrival != null) DeviceArrival();
+            }
+            else if (words.Length == 2 && words[0] == "UNPLUG")
+            {
+                devInfoList.RemoveAll(d => d.DeviceSerialNumber == words[1]);
+                if (DeviceRemove != null) DeviceRemove();
+            }
+            else if (words.Length == 4 && words[0] == "RING" && OnNewCall != null)
+            {
+                DateTime now = DateTime.Now;
+                OnNewCall(words[1], words[2][0], now.ToString("yyyy"), now.ToString("MM"), now.ToString("dd"),
+                          now.ToString("HH"), now.ToString("mm"), words[3], "");
             }
         }
     }

@@ -75,7 +75,7 @@ public class CallListTests
     }
 
     [Fact]
-    public void TheNewestCallIsPostedUntilTheServerAnswersAck()
+    public void TheNewestCallIsPostedUntilTheServerAnswersAckThroughAServerError()
     {
         HttpListener server = new HttpListener();
         server.Prefixes.Add("http://127.0.0.1:18090/");
@@ -84,7 +84,7 @@ public class CallListTests
         FormMain form = app.NewForm("Web App URL", "http://127.0.0.1:18090/post?n=<CallerNumber>&again=<CallerNumber>");
         form.NewCallOccured("C2V10001", '1', "2026", "12", "14", "10", "30", "05553334444", "");
 
-        foreach (string answer in new[] { "NAK", "ACK" })
+        foreach (string answer in new[] { "ERR", "NAK", "ACK" })
         {
             IAsyncResult pending = server.BeginGetContext(null, null);
             Assert.True(pending.AsyncWaitHandle.WaitOne(30000));
@@ -92,6 +92,7 @@ public class CallListTests
             Assert.Equal("/post?n=05553334444&again=05553334444", context.Request.Url.PathAndQuery);
             Assert.Contains("05553334444", File.ReadAllText(AppFixture.ListFile));
             byte[] body = System.Text.Encoding.ASCII.GetBytes(answer);
+            if (answer == "ERR") context.Response.StatusCode = 500;
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         }

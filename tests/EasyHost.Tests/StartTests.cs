@@ -21,5 +21,7 @@ public class StartTests
         Assert.Equal("0", app.LoadedSettings["Android Client Socket"]);
         Assert.Equal("(localip)", app.LoadedSettings["SIP Client Ip"]);
         Assert.StartsWith("--", (string)app.LoadedSettings["Web App URL"]);
+        Assert.Equal("FALSE", app.LoadedSettings["Follow Line Events"]);
+        Assert.False(EasyHost.Settings.FollowLineEvents);
     }
 }
