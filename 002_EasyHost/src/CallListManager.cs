@@ -247,10 +247,9 @@ namespace EasyHost
                 {
                     // Upper-casing with a fixed culture keeps positions aligned with TempBack, so
                     // the index found can be used for Remove and Insert.
-                    TokenIndex = (TempBack.ToUpper(new System.Globalization.CultureInfo("en-US", false)).IndexOf
-                                 (sTokenMarkers[i].ToUpper(new System.Globalization.CultureInfo("en-US", false))));
-
-                    while (TokenIndex >= 0)
+                    TokenIndex = 0;
+                    while ((TokenIndex = TempBack.ToUpper(new System.Globalization.CultureInfo("en-US", false)).IndexOf
+                                 (sTokenMarkers[i].ToUpper(new System.Globalization.CultureInfo("en-US", false)), TokenIndex)) >= 0)
                     {
                         TempBack = TempBack.Remove(TokenIndex, sTokenMarkers[i].Length);
 
@@ -266,8 +265,7 @@ namespace EasyHost
                             case 7: Replace = FetchBuf.cMinute; break;
                         }
                         TempBack = TempBack.Insert(TokenIndex, Replace.ToString());
-                        TokenIndex = TempBack.ToUpper(new System.Globalization.CultureInfo("en-US", false)).IndexOf
-                                     (sTokenMarkers[i].ToUpper(new System.Globalization.CultureInfo("en-US", false)), TokenIndex + Replace.Length);
+                        TokenIndex += Replace.Length;
                     }
 
                 }
