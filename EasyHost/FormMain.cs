@@ -26,7 +26,7 @@ namespace EasyHost
         private RegClass REG_Manager = new RegClass();
         private CEHTDLibrary.DradaRiaHTDLibrary CEHTD_Library = null;
 
-        private string WebPostSuffix = "";
+        private string WebAppURL = "";
         private int WebPostCounter = -1;
 
         private int ivrCounter = 5;
@@ -145,8 +145,8 @@ namespace EasyHost
 
               if (REG_Manager.sipEnabled)
               {
-                string tempUid = REG_Manager.Prefix1;
-                string tempPwd = REG_Manager.Prefix2;
+                string tempUid = REG_Manager.SIPUserId;
+                string tempPwd = REG_Manager.SIPPassword;
 
                 if (CESIP_Library.Register(ref tempUid, ref tempPwd))
                 {
@@ -193,11 +193,11 @@ namespace EasyHost
 
     	// ----- Look for Post-To-Web (the Listener of Permanence)
 
-            WebPostSuffix = REG_Manager.WebPostSuffix;
+            WebAppURL = REG_Manager.WebAppURL;
             
-            if (WebPostSuffix.Substring(0,2) == "--")
+            if (WebAppURL.Substring(0,2) == "--")
             {
-            	WebPostSuffix = "";
+            	WebAppURL = "";
             }
             else
             {
@@ -286,9 +286,9 @@ namespace EasyHost
             bool isCorrectSerial=true;
             int i=0;
 
-            if (REG_Manager.SerialSuffix !="X")
+            if (REG_Manager.SerialPrefixFilter !="X")
             {
-                isCorrectSerial=sDeviceSerial.Substring(0,REG_Manager.SerialSuffix.Length) == REG_Manager.SerialSuffix;
+                isCorrectSerial=sDeviceSerial.Substring(0,REG_Manager.SerialPrefixFilter.Length) == REG_Manager.SerialPrefixFilter;
             }
 
             if (isCorrectSerial==true)
@@ -972,7 +972,7 @@ namespace EasyHost
             string Test = "";
             string UrlToPost = "";
 
-            UrlToPost = CL_Manager.FETCH_DATA_POST_FORMAT(0, WebPostSuffix);
+            UrlToPost = CL_Manager.FETCH_DATA_POST_FORMAT(0, WebAppURL);
 
 
             if (UrlToPost != "NO DATA/INVALID INDEX") 

@@ -32,10 +32,10 @@ namespace EasyHost
         public String AppSocketString;
         public string LogFilePath;
 
-        public string WebPostSuffix;
+        public string WebAppURL;
 
         public string UseLocalTime;
-        public string SerialSuffix;
+        public string SerialPrefixFilter;
         public string RegionalNumberFormat;
 
         public string enableCheckDigitControl;
@@ -44,8 +44,8 @@ namespace EasyHost
         public string SIPClientIP;
         public string SIPDomainIP;
         public string SIPPort;
-        public string Prefix1;
-        public string Prefix2;
+        public string SIPUserId;
+        public string SIPPassword;
         public string ExcludeRules;
 
         public Boolean htdEnabled = false;
@@ -88,9 +88,9 @@ namespace EasyHost
 
             LogFilePath = getRegisteryValue( reg, "Log Directory", userDocFolder + @"\CID Easy\Logs" );
 
-            WebPostSuffix = getRegisteryValue( reg, "Web App URL", "--http://www.xyz.com/callerid.php?caller=<Caller>&callee=<Callee>&devserial=<DeviceSerial>&inpport=<InputPort>&date=<Year><Month><Day>&time=<Hour><Minute>&extrainfoyouneed1=123&extrainfoyouneed2=123&extrainfoyouneed3=123" );
+            WebAppURL = getRegisteryValue( reg, "Web App URL", "--http://www.xyz.com/callerid.php?caller=<Caller>&callee=<Callee>&devserial=<DeviceSerial>&inpport=<InputPort>&date=<Year><Month><Day>&time=<Hour><Minute>&extrainfoyouneed1=123&extrainfoyouneed2=123&extrainfoyouneed3=123" );
             UseLocalTime = getRegisteryValue( reg, "Use Local Time", "TRUE" );
-            SerialSuffix = getRegisteryValue( reg, "Serial Prefix Filter", "X" );
+            SerialPrefixFilter = getRegisteryValue( reg, "Serial Prefix Filter", "X" );
             enableCheckDigitControl = getRegisteryValue( reg, "Enable Check Digit Control", "TRUE" );
             ExcludeRules = getRegisteryValue(reg, "Exclude Rules", "9,+9,009,09" );
             RegionalNumberFormat = getRegisteryValue(reg, "Regional Number Format", "XXX XXX XXX XXX XXXX" );
@@ -126,14 +126,14 @@ namespace EasyHost
             SIPClientIP = getRegisteryValue(Reg, "SIP Client Ip", "(localip)");
             SIPDomainIP = getRegisteryValue(Reg, "SIP Domain Name or Ip", "");
             SIPPort = getRegisteryValue(Reg, "SIP Port", "");
-            Prefix1 = getRegisteryValue(Reg, "SIP User Id", "");
-            Prefix2 = getRegisteryValue(Reg, "SIP Password", "");
+            SIPUserId = getRegisteryValue(Reg, "SIP User Id", "");
+            SIPPassword = getRegisteryValue(Reg, "SIP Password", "");
         }
 
         public void Register_VOIP_Client(string uid, string pwd)
         {
-            Prefix1 = uid;
-            Prefix2 = pwd;
+            SIPUserId = uid;
+            SIPPassword = pwd;
             SetRegistry("SIP User Id", uid);
             SetRegistry("SIP Password", pwd);
         }
@@ -182,10 +182,10 @@ namespace EasyHost
             Settings.LoggerMode = (LoggerMode.ToUpper() == "TRUE");
             
             Settings.LogFilePath = LogFilePath;
-            Settings.WebPostSuffix = WebPostSuffix;
+            Settings.WebAppURL = WebAppURL;
 
             Settings.UseLocalTime = (UseLocalTime.ToUpper() == "TRUE");
-            Settings.SerialSuffix = SerialSuffix;
+            Settings.SerialPrefixFilter = SerialPrefixFilter;
             Settings.enableCheckDigitControl = (enableCheckDigitControl.ToUpper() == "TRUE");
             Settings.ExcludeRules = ExcludeRules;
             Settings.FollowLineEvents = ( FollowLineEvents.ToUpper() == "TRUE" );

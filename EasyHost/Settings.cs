@@ -19,10 +19,10 @@ namespace EasyHost
 
         public static String LogFilePath = "";
 
-        public static String WebPostSuffix = "";
+        public static String WebAppURL = "";
 
         public static Boolean UseLocalTime = false;
-        public static String SerialSuffix = "";
+        public static String SerialPrefixFilter = "";
         public static Boolean enableCheckDigitCorrection = false;
         public static Boolean enableCheckDigitControl = false;
 
