@@ -48,10 +48,10 @@ namespace EasyHost
         private int autoHideCounter = 0;
         private Color colorTransparent = Color.FromArgb(77, 109, 243);
 
-        private Font Verdana8  = new Font("Arial", 8F, FontStyle.Bold);
-        private Font Verdana10 = new Font("Arial", 10F, FontStyle.Bold);
-        private Font Verdana12 = new Font("Arial", 12F, FontStyle.Bold);
-        private Font Verdana16 = new Font("Arial", 18F, FontStyle.Bold);
+        private Font Arial8  = new Font("Arial", 8F, FontStyle.Bold);
+        private Font Arial10 = new Font("Arial", 10F, FontStyle.Bold);
+        private Font Arial12 = new Font("Arial", 12F, FontStyle.Bold);
+        private Font Arial18 = new Font("Arial", 18F, FontStyle.Bold);
 
         private Brush greenBrush  = new SolidBrush(Color.FromArgb(0, 193, 19));
         private Brush whiteBrush  = new SolidBrush(Color.FromArgb(255, 255, 255));
@@ -104,7 +104,7 @@ namespace EasyHost
          trayIcon = new NotifyIcon();
          trayIcon.Text = "Easy Host v2.0";
          trayIcon.BalloonTipText = "Easy Host v2.0";
-         trayIcon.DoubleClick += new EventHandler(trayIcon1_Click);
+         trayIcon.DoubleClick += new EventHandler(trayIcon_DoubleClick);
          trayIcon.Visible = true;
          
          // Set Notification Icon
@@ -181,11 +181,11 @@ namespace EasyHost
             {
          // ----- THIS IS DESIGNED FOR DEBUG ONLY ! ! ! !
          
-               FormDebugger redMaster = new FormDebugger();
-               redMaster.Show();
-               redMaster.Left = SystemInformation.VirtualScreen.Width - (redMaster.Width + BoundsWidth + 10);
-               redMaster.Top  = SystemInformation.VirtualScreen.Height - (redMaster.Height + BoundsHeight + 10);
-               redMaster.BundleMe(this);
+               FormDebugger debugWindow = new FormDebugger();
+               debugWindow.Show();
+               debugWindow.Left = SystemInformation.VirtualScreen.Width - (debugWindow.Width + BoundsWidth + 10);
+               debugWindow.Top  = SystemInformation.VirtualScreen.Height - (debugWindow.Height + BoundsHeight + 10);
+               debugWindow.BundleMe(this);
             }
 
             CL_Manager.Initialize_Call_List();
@@ -238,32 +238,32 @@ namespace EasyHost
             if (Settings.ApplicationSockets[0] > 0)
             {
                 AppSocket0.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_0);
-                AppSocket0.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
-                AppSocket0.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
+                AppSocket0.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(AppClientArrival);
+                AppSocket0.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(AppClientLeave);
                 AppSocket0.start(Settings.ApplicationSockets[0], 0);
             }
 
             if (Settings.ApplicationSockets[1] > 0)
             {
                 AppSocket1.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_1);
-                AppSocket1.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
-                AppSocket1.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
+                AppSocket1.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(AppClientArrival);
+                AppSocket1.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(AppClientLeave);
                 AppSocket1.start(Settings.ApplicationSockets[1], 1);
             }
 
             if (Settings.ApplicationSockets[2] > 0)
             {
                 AppSocket2.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_2);
-                AppSocket2.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
-                AppSocket2.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
+                AppSocket2.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(AppClientArrival);
+                AppSocket2.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(AppClientLeave);
                 AppSocket2.start(Settings.ApplicationSockets[2], 2);
             }
 
             if (Settings.ApplicationSockets[3] > 0)
             {
                 AppSocket3.PacketReceived += new AppSocketLibrary.PacketReceivedHandler(ClientSocketDataArrival_3);
-                AppSocket3.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(ClientArrivalA);
-                AppSocket3.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(ClientLeaveA);
+                AppSocket3.ClientArrival += new AppSocketLibrary.ClientArrivalHandler(AppClientArrival);
+                AppSocket3.ClientLeave   += new AppSocketLibrary.ClientLeaveHandler(AppClientLeave);
                 AppSocket3.start(Settings.ApplicationSockets[3], 3);
             }
 
@@ -315,14 +315,14 @@ namespace EasyHost
 
                 if (REG_Manager.ServerMode == "TRUE")
                 {
-                    int Rang = CL_Manager.ADD(sDeviceSerial, sPort, sYear, sMonth, sDay, sHour, sMinute, sNumber, sDtmfSequences);
-                    string Test0 = Handle_Host_Command(AppSocket0, "_NEWCALL_", "0");
-                    string Test2 = Handle_Host_Command(AppSocket0, "RPTCALL", "0");
+                    int ListIndex = CL_Manager.ADD(sDeviceSerial, sPort, sYear, sMonth, sDay, sHour, sMinute, sNumber, sDtmfSequences);
+                    string NewCallAnswer = Handle_Host_Command(AppSocket0, "_NEWCALL_", "0");
+                    string ReportAnswer = Handle_Host_Command(AppSocket0, "RPTCALL", "0");
 
-                    if (AppSocket0.Connected == true) {AppSocket0.Send(AppSocket0.theSocket, Test0);}
-                    if (AppSocket1.Connected == true) {AppSocket1.Send(AppSocket1.theSocket, Test2);}
-                    if (AppSocket2.Connected == true) {AppSocket2.Send(AppSocket2.theSocket, Test2);}
-                    if (AppSocket3.Connected == true) {AppSocket3.Send(AppSocket3.theSocket, Test2);}
+                    if (AppSocket0.Connected == true) {AppSocket0.Send(AppSocket0.theSocket, NewCallAnswer);}
+                    if (AppSocket1.Connected == true) {AppSocket1.Send(AppSocket1.theSocket, ReportAnswer);}
+                    if (AppSocket2.Connected == true) {AppSocket2.Send(AppSocket2.theSocket, ReportAnswer);}
+                    if (AppSocket3.Connected == true) {AppSocket3.Send(AppSocket3.theSocket, ReportAnswer);}
                 }
                 
                 if(Settings_LoggerMode)
@@ -346,30 +346,30 @@ namespace EasyHost
 
         private void Devices_Changed()
         {
-            string Test;
+            string Answer;
 
             if (AppSocket0.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket0, "STATUS", "-1");
-                AppSocket0.Send(AppSocket0.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket0, "STATUS", "-1");
+                AppSocket0.Send(AppSocket0.theSocket, Answer);
             }
 
             if (AppSocket1.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket1, "STATUS", "-1");
-                AppSocket1.Send(AppSocket1.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket1, "STATUS", "-1");
+                AppSocket1.Send(AppSocket1.theSocket, Answer);
             }
 
             if (AppSocket2.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket2, "STATUS", "-1");
-                AppSocket2.Send(AppSocket2.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket2, "STATUS", "-1");
+                AppSocket2.Send(AppSocket2.theSocket, Answer);
             }
 
             if (AppSocket3.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket3, "STATUS", "-1");
-                AppSocket3.Send(AppSocket3.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket3, "STATUS", "-1");
+                AppSocket3.Send(AppSocket3.theSocket, Answer);
             }
             
             // ----- GUI Part
@@ -380,30 +380,30 @@ namespace EasyHost
 
         private void SipClientArrival()
         {
-            string Test;
+            string Answer;
 
             if (AppSocket0.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket0, "STATUS", "-1");
-                AppSocket0.Send(AppSocket0.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket0, "STATUS", "-1");
+                AppSocket0.Send(AppSocket0.theSocket, Answer);
             }
 
             if (AppSocket1.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket1, "STATUS", "-1");
-                AppSocket1.Send(AppSocket1.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket1, "STATUS", "-1");
+                AppSocket1.Send(AppSocket1.theSocket, Answer);
             }
 
             if (AppSocket2.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket2, "STATUS", "-1");
-                AppSocket2.Send(AppSocket2.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket2, "STATUS", "-1");
+                AppSocket2.Send(AppSocket2.theSocket, Answer);
             }
 
             if (AppSocket3.Connected == true)
             {
-                Test = Handle_Host_Command(AppSocket3, "STATUS", "-1");
-                AppSocket3.Send(AppSocket3.theSocket, Test);
+                Answer = Handle_Host_Command(AppSocket3, "STATUS", "-1");
+                AppSocket3.Send(AppSocket3.theSocket, Answer);
             }
         }
 
@@ -411,7 +411,7 @@ namespace EasyHost
     // Mouse Click From Notification Icon in Tray
     // -------------------------------------------------------
         
-        private void trayIcon1_Click(object sender, EventArgs e)
+        private void trayIcon_DoubleClick(object sender, EventArgs e)
         {
             // Toggle visibility of the Main Form
                this.Visible=!this.Visible;
@@ -449,11 +449,11 @@ namespace EasyHost
 
         if (CL_Manager.CallsInList < 10)
         {
-           gr.DrawString(CL_Manager.CallsInList.ToString(), Verdana10, whiteBrush, 221, 48);
+           gr.DrawString(CL_Manager.CallsInList.ToString(), Arial10, whiteBrush, 221, 48);
         }
         else
         {
-           gr.DrawString(CL_Manager.CallsInList.ToString(), Verdana10, whiteBrush, 217, 48);
+           gr.DrawString(CL_Manager.CallsInList.ToString(), Arial10, whiteBrush, 217, 48);
         }
 
         // -----  Number of Connected Device(s)
@@ -465,7 +465,7 @@ namespace EasyHost
 
 
             gr.DrawImage(StatusIcons.Images[1], 244, 8);
-            gr.DrawString(DevCount.ToString(), Verdana10, whiteBrush, 287, 48);
+            gr.DrawString(DevCount.ToString(), Arial10, whiteBrush, 287, 48);
 
         }
         else
@@ -485,7 +485,7 @@ namespace EasyHost
         if (ClientCount > 0)
         {
            gr.DrawImage(StatusIcons.Images[3], 311, 8);
-           gr.DrawString(ClientCount.ToString(), Verdana10, whiteBrush, 355, 48);
+           gr.DrawString(ClientCount.ToString(), Arial10, whiteBrush, 355, 48);
         }
         else
         {
@@ -539,8 +539,8 @@ namespace EasyHost
                 
                 if (Node.Substring(0, 21) != "NO DATA/INVALID INDEX")
                 {
-                gr.DrawString(Format_Phone_Number(Node.Substring(37,25).Trim()), Verdana16, greenBrush, 62, Y-4);
-                gr.DrawString(Node.Substring(28, 2) + "/" + Node.Substring(25, 2) + " " + Node.Substring(31, 2) + ":" + Node.Substring(34, 2) + "   " + Node.Substring(6,15).Trim() + " / PORT : " + Node.Substring(23, 1), Verdana8, grayAABrush, 66, Y + 26);
+                gr.DrawString(Format_Phone_Number(Node.Substring(37,25).Trim()), Arial18, greenBrush, 62, Y-4);
+                gr.DrawString(Node.Substring(28, 2) + "/" + Node.Substring(25, 2) + " " + Node.Substring(31, 2) + ":" + Node.Substring(34, 2) + "   " + Node.Substring(6,15).Trim() + " / PORT : " + Node.Substring(23, 1), Arial8, grayAABrush, 66, Y + 26);
                 }
 
                 
@@ -629,8 +629,8 @@ namespace EasyHost
             if (qty == 0)
             {
                 gr.DrawImage(ListIcons.Images[1], 12, Y);
-                gr.DrawString("No CID Easy Device", Verdana12, whiteBrush, 62, Y+2);
-                gr.DrawString("No Caller ID Device Connected", Verdana10, greenBrush, 64, Y+22);
+                gr.DrawString("No CID Easy Device", Arial12, whiteBrush, 62, Y+2);
+                gr.DrawString("No Caller ID Device Connected", Arial10, greenBrush, 64, Y+22);
                 Y = Y + nodeHeight;
             }
             else
@@ -641,8 +641,8 @@ namespace EasyHost
                     if (CEHID_Library.devInfoList[i].DeviceSerialNumber[0] == 'D') { Node = "CID Device : " + "CID Easy v4 - ("+ CEHID_Library.devInfoList[i].DeviceSerialNumber[1]+" port)"; };
 
                     gr.DrawImage(ListIcons.Images[0], 12, Y);
-                    gr.DrawString(CEHID_Library.devInfoList[i].DeviceSerialNumber, Verdana12, whiteBrush, 62, Y+2);
-                    gr.DrawString(Node, Verdana10, greenBrush, 64, Y+22);
+                    gr.DrawString(CEHID_Library.devInfoList[i].DeviceSerialNumber, Arial12, whiteBrush, 62, Y+2);
+                    gr.DrawString(Node, Arial10, greenBrush, 64, Y+22);
 
 
                     gr.DrawLine(LinePen, new Point(8,Y+50), new Point(picMain.Width-12,Y+50) );
@@ -656,8 +656,8 @@ namespace EasyHost
             {
                 Node = "VoIP/SoftPhone Client Connected";
                 gr.DrawImage(ListIcons.Images[0], 12, Y);
-                gr.DrawString("VoIP/SoftPhone (" + CESIP_Library.SIPDomainIP + ")", Verdana12, whiteBrush, 62, Y + 2);
-                gr.DrawString(Node, Verdana10, greenBrush, 64, Y + 22);
+                gr.DrawString("VoIP/SoftPhone (" + CESIP_Library.SIPDomainIP + ")", Arial12, whiteBrush, 62, Y + 2);
+                gr.DrawString(Node, Arial10, greenBrush, 64, Y + 22);
                 Y = Y + nodeHeight;
             }
     
@@ -969,7 +969,7 @@ namespace EasyHost
         {
 
             bool PostSucceed = false;
-            string Test = "";
+            string Answer = "";
             string UrlToPost = "";
 
             UrlToPost = CL_Manager.FETCH_DATA_POST_FORMAT(0, WebAppURL);
@@ -998,7 +998,7 @@ namespace EasyHost
                          }
                if (PostSucceed)
                  {
-                    Test = CL_Manager.KILL(0);
+                    Answer = CL_Manager.KILL(0);
                             if(Settings_PopUpOnEvent==true)
                      {
                          Invoke_CallList();
@@ -1059,8 +1059,8 @@ namespace EasyHost
                     Letter = words[0];
                     if (words.Length > 1) { Parameter = words[1]; }
 
-                    string Test = Handle_Host_Command(AppSocket0, Letter, Parameter);
-                    AppSocket0.Send(AppSocket0.theSocket, Test);
+                    string Answer = Handle_Host_Command(AppSocket0, Letter, Parameter);
+                    AppSocket0.Send(AppSocket0.theSocket, Answer);
                 }
             }
         }
@@ -1080,8 +1080,8 @@ namespace EasyHost
                     Letter = words[0];
                     if (words.Length > 1) { Parameter = words[1]; }
 
-                    string Test = Handle_Host_Command(AppSocket1, Letter, Parameter);
-                    AppSocket1.Send(AppSocket1.theSocket, Test);
+                    string Answer = Handle_Host_Command(AppSocket1, Letter, Parameter);
+                    AppSocket1.Send(AppSocket1.theSocket, Answer);
                 }
             }
         }
@@ -1102,8 +1102,8 @@ namespace EasyHost
                     Letter = words[0];
                     if (words.Length > 1) { Parameter = words[1]; }
 
-                    string Test = Handle_Host_Command(AppSocket2, Letter, Parameter);
-                    AppSocket2.Send(AppSocket2.theSocket, Test);
+                    string Answer = Handle_Host_Command(AppSocket2, Letter, Parameter);
+                    AppSocket2.Send(AppSocket2.theSocket, Answer);
                 }
             }
         }
@@ -1124,18 +1124,18 @@ namespace EasyHost
                     Letter = words[0];
                     if (words.Length > 1) { Parameter = words[1]; }
 
-                    string Test = Handle_Host_Command(AppSocket3, Letter, Parameter);
-                    AppSocket3.Send(AppSocket3.theSocket, Test);
+                    string Answer = Handle_Host_Command(AppSocket3, Letter, Parameter);
+                    AppSocket3.Send(AppSocket3.theSocket, Answer);
                 }
             }
         }
 
-        private void ClientArrivalA(int SocketIndex)
+        private void AppClientArrival(int SocketIndex)
         {
 
         }
 
-        private void ClientLeaveA(int SocketIndex)
+        private void AppClientLeave(int SocketIndex)
         {
 
         }
@@ -1146,7 +1146,7 @@ namespace EasyHost
         {
 
             string Result = "";
-            int Rang = 0;
+            int ListIndex = 0;
 
             Socket handler     = tSocket.theSocket;
             int    SocketIndex = tSocket.Index;
@@ -1158,9 +1158,9 @@ namespace EasyHost
             //  +----------------------------------+ 
 
 
-            if (!int.TryParse(sParameter, out Rang))
+            if (!int.TryParse(sParameter, out ListIndex))
             {
-                Rang = 0;
+                ListIndex = 0;
             }
 
             switch(sCommand) 
@@ -1180,10 +1180,10 @@ namespace EasyHost
                      Result = Exec_COUNT(tSocket.Index);
                      break; 
                  case "DATA": 
-                     Result = Exec_DATA(tSocket.Index,Rang);
+                     Result = Exec_DATA(tSocket.Index,ListIndex);
                      break; 
                  case "KILL": 
-                     Result = Exec_KILL(tSocket.Index,Rang);
+                     Result = Exec_KILL(tSocket.Index,ListIndex);
                      break; 
                  case "QUERY": 
                      Result = Exec_QUERY(sParameter);
