@@ -101,7 +101,7 @@ namespace CEHTDLibrary
 
       public void InitLibrary()
       {
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < ClientList.Length; i++)
         {
           ClientList[i].deviceName = "";
           ClientList[i].ipAddress = "";
@@ -214,7 +214,7 @@ namespace CEHTDLibrary
 
          if (newmessage.Contains("/HALO"))
          {  // /HALO 리퀘스트가 수신되는 경우 (HALO는 웹 어플레케이션 리소스 경로의 별도 지정 없이 IP만으로 접속 시에 리퀘스트 하는 값)
-            returnVal = string.Format("<html><body>ACK-{0}<br/>WELLCOME TO EASYHOST</body></html>", (DateTime.Now));
+            returnVal = string.Format("<html><body>ACK-{0}<br/>WELLCOME TO EASYHOST</body></html>", DateTime.Now);
          }
          else if (newmessage.Contains("/TESTCONN"))
          {  // /TESTCONN 리퀘스트가 수신되는 경우
@@ -232,7 +232,7 @@ namespace CEHTDLibrary
             if (CALLER.Contains("&"))
                CALLER = CALLER.Substring(0, CALLER.IndexOf("&")).Trim();
             // 응답 메시지 값을 구성한다.
-            returnVal = string.Format("ACK-{0}<br/>", (DateTime.Now));
+            returnVal = string.Format("ACK-{0}<br/>", DateTime.Now);
             string tmpAddress = request.RemoteEndPoint.Address.ToString();
 
             String regYear = DateTime.Now.ToString("yyyy");
@@ -240,13 +240,6 @@ namespace CEHTDLibrary
             String regDay = DateTime.Now.ToString("dd");
             String regHour = DateTime.Now.ToString("HH");
             String regMinute = DateTime.Now.ToString("mm");
-
-            String tmpInstaller = "ANDROID";
-            for (int i = 0; i < 8; i++)
-            {
-               if (ClientList[i].ipAddress == request.RemoteEndPoint.Address.ToString())
-                  tmpInstaller = ClientList[i].deviceName;
-            }
 
             String CallIdentification = System.Guid.NewGuid().ToString();
             CALLEE = "HTD";
@@ -263,53 +256,53 @@ namespace CEHTDLibrary
 
       {
          bool retValue = false;
-         int clientOnIndex = 0;
-         int newOneIndex = 0;
-         string tmpInstaller = "";
+         int usedEntries = 0;
+         int clientIndex = 0;
+         string deviceName = "";
 
          string newmessage = request.Url.ToString();
 
-         newOneIndex = -1;                                                           // 신규 IP 는 리스트 테이블에 없음
-         for (int i = 0; i < 8; i++)                                                 // 모든 테이블(8EA)을 대상으로
+         clientIndex = -1;                                                           // 신규 IP 는 리스트 테이블에 없음
+         for (int i = 0; i < ClientList.Length; i++)                                 // 모든 테이블(8EA)을 대상으로
          {
             if (ClientList[i].ipAddress == request.RemoteEndPoint.Address.ToString())// 리스트에 IP 가 있는지 확인
-               newOneIndex = i;                                                    // 있으면 위치 저장
+               clientIndex = i;                                                    // 있으면 위치 저장
             if (ClientList[i].ipAddress != "")                                    // 테이블 좌표에 IP 가 있으면
-               clientOnIndex++;                                                    // 사용중인 테이블 수 증가
+               usedEntries++;                                                    // 사용중인 테이블 수 증가
          }
-         if (newOneIndex >= 0)                                                              // 리스트 테이블에 IP 또는 Host 주소가 있음
+         if (clientIndex >= 0)                                                              // 리스트 테이블에 IP 또는 Host 주소가 있음
          {
-            if (ClientList[newOneIndex].wdCounter == 0)                          // 리스트 테이블에 WatchDogCounter 가 0 이면
-               ClientList[newOneIndex].newAdded = true;                         // 신규추가 플랙 설정
-            ClientList[newOneIndex].wdCounter = clientTimeOut;    // 리스트 테이블의 Watch Dog 초기화
-            ClientList[newOneIndex].Connected = true;             // 리스트 테이블의 상태 접속으로 리프레쉬
+            if (ClientList[clientIndex].wdCounter == 0)                          // 리스트 테이블에 WatchDogCounter 가 0 이면
+               ClientList[clientIndex].newAdded = true;                         // 신규추가 플랙 설정
+            ClientList[clientIndex].wdCounter = clientTimeOut;    // 리스트 테이블의 Watch Dog 초기화
+            ClientList[clientIndex].Connected = true;             // 리스트 테이블의 상태 접속으로 리프레쉬
             retValue = true;
          }
          else                                                                        // 신규 IP와 Host 주소임
          {
-            if (clientOnIndex >= ClientList.Length)                                  // 리스트 테이블에 빈 섹션이 없으면
+            if (usedEntries >= ClientList.Length)                                  // 리스트 테이블에 빈 섹션이 없으면
                return false;                                                         // 신규 등록하지 않음
 
-            newOneIndex = clientOnIndex;                                             // 리스트 테이블의 새로운 섹션으로 할당
+            clientIndex = usedEntries;                                             // 리스트 테이블의 새로운 섹션으로 할당
 
-            tmpInstaller = "Android Client";
+            deviceName = "Android Client";
             if (newmessage.IndexOf("&DEVICE=") > 0)
             {
-               tmpInstaller = newmessage.Substring(newmessage.IndexOf("&DEVICE=") + 8).Trim();
-               if (tmpInstaller.Contains("&"))
-                  tmpInstaller = tmpInstaller.Substring(0, tmpInstaller.IndexOf("&")).Trim();
+               deviceName = newmessage.Substring(newmessage.IndexOf("&DEVICE=") + 8).Trim();
+               if (deviceName.Contains("&"))
+                  deviceName = deviceName.Substring(0, deviceName.IndexOf("&")).Trim();
             }
 
-            ClientList[newOneIndex].ipAddress = request.RemoteEndPoint.Address.ToString(); // 리스트 테이블의 IP 주소 저장
-            ClientList[newOneIndex].deviceName = tmpInstaller;
-            ClientList[newOneIndex].wdCounter = clientTimeOut;    // 리스트 테이블의 Watch Dog 초기화
-            ClientList[newOneIndex].Connected = true;             // 리스트 테이블의 상태 접속으로 리프레쉬
-            ClientList[newOneIndex].newAdded = true;
+            ClientList[clientIndex].ipAddress = request.RemoteEndPoint.Address.ToString(); // 리스트 테이블의 IP 주소 저장
+            ClientList[clientIndex].deviceName = deviceName;
+            ClientList[clientIndex].wdCounter = clientTimeOut;    // 리스트 테이블의 Watch Dog 초기화
+            ClientList[clientIndex].Connected = true;             // 리스트 테이블의 상태 접속으로 리프레쉬
+            ClientList[clientIndex].newAdded = true;
             retValue = true;
          }
 
          clientCounts = 0;
-         for (int i = 0; i < 8; i++)                                                 // 모든 테이블(8EA)을 대상으로
+         for (int i = 0; i < ClientList.Length; i++)                                 // 모든 테이블(8EA)을 대상으로
          {
             if (ClientList[i].ipAddress != "" && ClientList[i].ipAddress != null)                              // 리스트에 IP 가 있는지 확인
                 clientCounts++;                                                   // 있으면 클라이언트 수 증가
@@ -323,7 +316,7 @@ namespace CEHTDLibrary
       public void CheckClientConnections()
       {
          clientCounts = 0;
-         for (int i = 0; i < 8; i++)                                                 // 모든 테이블(8EA)을 대상으로
+         for (int i = 0; i < ClientList.Length; i++)                                 // 모든 테이블(8EA)을 대상으로
          {
             if (ClientList[i].ipAddress != "" && ClientList[i].ipAddress != null)                              // 리스트에 IP 가 있는지 확인
             {
