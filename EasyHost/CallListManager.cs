@@ -67,7 +67,6 @@ namespace EasyHost
 
             System.IO.StreamReader file = System.IO.File.OpenText(ListFileName);
             string line = null;
-            int ret = 0;
             int count = 0;
 
             // Autosave is off while loading so each ADD does not rewrite the file that is still
@@ -86,15 +85,15 @@ namespace EasyHost
                 {
                     // ADD inserts at the front; Save_List writes oldest first, so the newest call
                     // read last comes back at index 0.
-                    ret = ADD(fields[0],
-                              fields[1].ToCharArray()[0],
-                              fields[2],
-                              fields[3], 
-                              fields[4],
-                              fields[5],
-                              fields[6],
-                              fields[7],
-                              fields[8]);
+                    ADD(fields[0],
+                        fields[1].ToCharArray()[0],
+                        fields[2],
+                        fields[3], 
+                        fields[4],
+                        fields[5],
+                        fields[6],
+                        fields[7],
+                        fields[8]);
                     count++;
                 }
             }
@@ -243,7 +242,7 @@ namespace EasyHost
 
                 // Tokens are replaced in array order, so a value that itself contains a later
                 // token text such as "<Day>" would be replaced as well.
-                for (i = 0; i < 8; i++)
+                for (i = 0; i < sTokenMarkers.Length; i++)
                 {
                     // Upper-casing with a fixed culture keeps positions aligned with TempBack, so
                     // the index found can be used for Remove and Insert.
@@ -264,7 +263,7 @@ namespace EasyHost
                             case 6: Replace = FetchBuf.cHour; break;
                             case 7: Replace = FetchBuf.cMinute; break;
                         }
-                        TempBack = TempBack.Insert(TokenIndex, Replace.ToString());
+                        TempBack = TempBack.Insert(TokenIndex, Replace);
                         TokenIndex += Replace.Length;
                     }
 

@@ -315,7 +315,7 @@ namespace EasyHost
 
                 if (REG_Manager.ServerMode == "TRUE")
                 {
-                    int ListIndex = CL_Manager.ADD(sDeviceSerial, sPort, sYear, sMonth, sDay, sHour, sMinute, sNumber, sDtmfSequences);
+                    CL_Manager.ADD(sDeviceSerial, sPort, sYear, sMonth, sDay, sHour, sMinute, sNumber, sDtmfSequences);
                     string NewCallAnswer = Handle_Host_Command(AppSocket0, "_NEWCALL_", "0");
                     string ReportAnswer = Handle_Host_Command(AppSocket0, "RPTCALL", "0");
 
@@ -563,8 +563,6 @@ namespace EasyHost
            int i=0;
            int Count=0;
 
-           i = 0;
-
            for (i = theNumber.Length - 1; i >= 0; i--)
            {
 
@@ -574,14 +572,13 @@ namespace EasyHost
                 case 4: Result=" "+Result; break; 
                 case 7: Result=" "+Result; break; 
                 case 10: Result=" "+Result; break;
-                case 3: break; 
             }
 
             Result=theNumber.Substring(i,1)+Result;
             Count++;
             }
 
-           return (Result);
+           return Result;
        }
 
     // -----------------------------------------------------
@@ -637,8 +634,8 @@ namespace EasyHost
             {
                 for (i = 0; i < CEHID_Library.DradaRiaDeviceCount; i++)
                 {
-                    if (CEHID_Library.devInfoList[i].DeviceSerialNumber[0] == 'C') { Node = "CID Device : " + "CID Easy v3"; };
-                    if (CEHID_Library.devInfoList[i].DeviceSerialNumber[0] == 'D') { Node = "CID Device : " + "CID Easy v4 - ("+ CEHID_Library.devInfoList[i].DeviceSerialNumber[1]+" port)"; };
+                    if (CEHID_Library.devInfoList[i].DeviceSerialNumber[0] == 'C') { Node = "CID Device : " + "CID Easy v3"; }
+                    if (CEHID_Library.devInfoList[i].DeviceSerialNumber[0] == 'D') { Node = "CID Device : " + "CID Easy v4 - ("+ CEHID_Library.devInfoList[i].DeviceSerialNumber[1]+" port)"; }
 
                     gr.DrawImage(ListIcons.Images[0], 12, Y);
                     gr.DrawString(CEHID_Library.devInfoList[i].DeviceSerialNumber, Arial12, whiteBrush, 62, Y+2);
@@ -678,7 +675,7 @@ namespace EasyHost
             if(NodesCount*nodeHeight+picHeader.Height+picFooter.Height>SystemInformation.VirtualScreen.Height*0.8)
             {
             H_MaxAllowed=Convert.ToInt16(SystemInformation.VirtualScreen.Height*0.8)-(picHeader.Height+picFooter.Height);
-            NodesCountMaxDisplayed=Convert.ToInt16(H_MaxAllowed/nodeHeight);
+            NodesCountMaxDisplayed=H_MaxAllowed/nodeHeight;
             
             }
 
@@ -969,7 +966,6 @@ namespace EasyHost
         {
 
             bool PostSucceed = false;
-            string Answer = "";
             string UrlToPost = "";
 
             UrlToPost = CL_Manager.FETCH_DATA_POST_FORMAT(0, WebAppURL);
@@ -986,19 +982,18 @@ namespace EasyHost
                                 byte[] result = client.UploadValues(UrlToPost, postData);
 
                                 //Now to interpret the returned data
-                                string Resultraw = (Encoding.Default.GetString(result));
-                                string Resultclean = Resultraw;
+                                string Reply = Encoding.Default.GetString(result);
 
-                                if (Resultclean.Length == 3)
+                                if (Reply.Length == 3)
                                 {
-                                    PostSucceed = (Resultclean.Substring(0, 3) == "ACK");
+                                    PostSucceed = (Reply.Substring(0, 3) == "ACK");
                                 }
                                 
                             }
                          }
                if (PostSucceed)
                  {
-                    Answer = CL_Manager.KILL(0);
+                    CL_Manager.KILL(0);
                             if(Settings_PopUpOnEvent==true)
                      {
                          Invoke_CallList();
@@ -1016,26 +1011,26 @@ namespace EasyHost
             Directory.CreateDirectory(REG_Manager.LogFilePath);
             string fpath=Path.Combine(REG_Manager.LogFilePath,"CALL-LOG-" + string.Format("{0:d-M-yyyy}", DateTime.Now) + ".TXT");
             StreamWriter xFile = File.AppendText(fpath);
-                xFile.Write((char)'"');
-                xFile.Write((string)sDeviceSerial);
-                xFile.Write((char)'"');
-                xFile.Write((char)',');
-                xFile.Write((char)'"');
-                xFile.Write((char)sPort);
-                xFile.Write((char)'"');
-                xFile.Write((char)',');
-                xFile.Write((char)'"');
-                xFile.Write((sMonth + "/" + sDay + "/" + sYear));
-                xFile.Write((char)'"');
-                xFile.Write((char)',');
-                xFile.Write((char)'"');
+                xFile.Write('"');
+                xFile.Write(sDeviceSerial);
+                xFile.Write('"');
+                xFile.Write(',');
+                xFile.Write('"');
+                xFile.Write(sPort);
+                xFile.Write('"');
+                xFile.Write(',');
+                xFile.Write('"');
+                xFile.Write(sMonth + "/" + sDay + "/" + sYear);
+                xFile.Write('"');
+                xFile.Write(',');
+                xFile.Write('"');
                 xFile.Write(sHour + ":" + sMinute);
-                xFile.Write((char)'"');
-                xFile.Write((char)',');
-                xFile.Write((char)'"');
+                xFile.Write('"');
+                xFile.Write(',');
+                xFile.Write('"');
                 xFile.Write(sNumber);
-                xFile.Write((char)'"');
-                xFile.WriteLine((string)"");
+                xFile.Write('"');
+                xFile.WriteLine("");
              xFile.Close();
 
 
@@ -1249,7 +1244,7 @@ namespace EasyHost
         private string Exec_COUNT(int SocketIndex)
         {
             string Result;
-            if (SocketIndex == 0) { Result = "COUNT=" + Convert.ToString(CL_Manager.CallsInList); } else { Result = "COUNT=0"; };
+            if (SocketIndex == 0) { Result = "COUNT=" + Convert.ToString(CL_Manager.CallsInList); } else { Result = "COUNT=0"; }
             return Result; 
         }
     // ------------------------------------------
@@ -1282,7 +1277,7 @@ namespace EasyHost
             
             for(k=0;k<16;k++)            
             {
-                Cvalue=(byte)(Entry[k]);
+                Cvalue=(byte)Entry[k];
                 if (Cvalue >= 1 && Cvalue <= Decoder.Length)
                 {
                     Result=Result+Decoder[Cvalue-1];

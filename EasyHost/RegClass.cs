@@ -101,7 +101,7 @@ namespace EasyHost
             htdEnabled = (Convert.ToInt32(HtdClientSocket) > 0);
 
             string[] appSockets = AppSocketString.Split(',');
-            for (int k = 0; k <= 3; k++)
+            for (int k = 0; k < ApplicationSockets.Length; k++)
             {
                 if( k <= appSockets.GetUpperBound(0) ) ApplicationSockets[k] = appSockets[k].Trim();
             }
